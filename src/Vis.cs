@@ -174,7 +174,7 @@ namespace sk.allanix.sphere
             {
                 foreach (Element e in env.elements)
                 {
-                    if ( e.status == Element.UPDATE )
+                    if ( e.status == Element.CONST_STAT_UPDATED )
                     {
                         // Texture uploads happen only here, on the thread that draws. syncWithOS
                         // runs on the background thread, so it only stores the image and raises
@@ -209,7 +209,7 @@ namespace sk.allanix.sphere
             RenderInfo ri;
             foreach (Element e in env.elements)
             {
-                if(e.status != Element.CASCADE)
+                if(e.status != Element.CONST_STAT_HIDDEN)
                 {
                     ri = e.getRenderInfo();
                     OpenGL.glBegin (OpenGL.GL_QUADS);
@@ -269,7 +269,7 @@ namespace sk.allanix.sphere
 
             foreach (Element e in env.elements)
             {
-                if(e.status != Element.CASCADE)
+                if(e.status != Element.CONST_STAT_HIDDEN)
                 {
                     ri = e.getRenderInfo();
                     // The element id serves as both the selection name and the texture name.
@@ -290,7 +290,7 @@ namespace sk.allanix.sphere
                     OpenGL.glVertex3f (ri.rb.x, ri.rb.y, ri.rb.z);
                     OpenGL.glEnd ();
 
-                    if(e.type == Element.DESKTOPICON)
+                    if(e.type == Element.CONST_TYPEICON)
                     {
 
                         environment.Point p = e.getMiddle();
@@ -400,7 +400,7 @@ namespace sk.allanix.sphere
 
         private void Vis_MouseDblClick(object sender, System.EventArgs e) 
         {
-            if(this.selected != null && this.selected.type == Element.WINDOW)
+            if(this.selected != null && this.selected.type == Element.CONST_TYPEWIN)
             {
                 // The depth is remembered so that switch2d3d can move the panel back out to the
                 // same place.
@@ -412,13 +412,13 @@ namespace sk.allanix.sphere
                     this.selected.moveZ(-0.9f);
                     this.Refresh();
                 }
-                this.selected.status = Element.CASCADE;
+                this.selected.status = Element.CONST_STAT_HIDDEN;
                 this.Refresh();
                 SystemClass.SetForegroundWindow(new IntPtr(this.selected.id));
                 this.visibleWindows.Add(this.selected);
             }
 
-            if(this.selected != null && this.selected.type == Element.DESKTOPICON)
+            if(this.selected != null && this.selected.type == Element.CONST_TYPEICON)
             {
                 System.Diagnostics.Process prc = new System.Diagnostics.Process();
                 prc.EnableRaisingEvents=false;
@@ -437,8 +437,8 @@ namespace sk.allanix.sphere
             System.IO.FileInfo[] f = sys.getDesktopIcons();
             for(int i=0; i<f.Length; i++)
             {
-                Element e = new Element(Element.DESKTOPICON);
-                e.status = Element.UPDATE;
+                Element e = new Element(Element.CONST_TYPEICON);
+                e.status = Element.CONST_STAT_UPDATED;
                 e.id = i+100;
                 e.info = f[i].FullName;
                 // This strips a link extension, for example "Notepad.lnk" becomes "Notepad". The
@@ -458,8 +458,8 @@ namespace sk.allanix.sphere
             System.IO.FileInfo[] f = di.GetFiles();
             for(int i=0; i<f.Length; i++)
             {
-                Element e = new Element(Element.PICTURE);
-                e.status = Element.UPDATE;
+                Element e = new Element(Element.CONST_TYPEPIC);
+                e.status = Element.CONST_STAT_UPDATED;
                 // Ids follow the index of every file, including skipped ones, so they can have
                 // gaps.
                 e.id = i+300;
@@ -494,21 +494,21 @@ namespace sk.allanix.sphere
                 if( newel == null )
                 {
                     newel = new Element();
-                    newel.type=Element.WINDOW;
+                    newel.type=Element.CONST_TYPEWIN;
                     newel.id = ptr.ToInt32();
                     // On the first pass, windows appear in the scene at depth 5. Windows found
                     // later start as CASCADE, so they are not drawn. Their fixeddepth of 5 is
                     // where switch2d3d moves them once they are brought out.
                     if( firstTime )
                     {
-                        newel.status=Element.UPDATE;
+                        newel.status=Element.CONST_STAT_UPDATED;
                         newel.moveZ(5f);
                         newel.image = sys.getWindow(ptr);
                     }
                     else
                     {
                         newel.fixeddepth = 5.0f;
-                        newel.status = Element.CASCADE;
+                        newel.status = Element.CONST_STAT_HIDDEN;
                         visibleWindows.Add(newel);
                     }
 
@@ -532,7 +532,7 @@ namespace sk.allanix.sphere
             foreach( Object os in this.env.elements.ToArray())
             {
                 newel = (Element)os;
-                if(newel.type == Element.WINDOW )
+                if(newel.type == Element.CONST_TYPEWIN )
                 {
                     found = false;
                     foreach (IntPtr ptr in h)
@@ -565,7 +565,7 @@ namespace sk.allanix.sphere
                 e.image = sys.getWindow(new IntPtr(e.id));
                 e.width = sys.lastX/250;
                 e.height = sys.lastY/225;
-                e.status = Element.UPDATE;
+                e.status = Element.CONST_STAT_UPDATED;
                 this.visChange = true;
                 // The loop uses <=, so it stops only once the panel is strictly beyond fixeddepth.
                 while(e.getDepth() <= e.fixeddepth)

@@ -1,4 +1,4 @@
-using CSGL;
+using CsGL;
 using System.Drawing;
 namespace sk.allanix.sphere.environment
 	{
