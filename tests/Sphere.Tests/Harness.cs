@@ -142,9 +142,18 @@ namespace Sphere.Tests
 			return parent;
 		}
 
+		public static IntPtr Focus()
+		{
+			IntPtr focus;
+			int revert;
+			XGetInputFocus(display, out focus, out revert);
+			return focus;
+		}
+
 		static readonly IntPtr display = XOpenDisplay(IntPtr.Zero);
 		[DllImport("libX11.so.6")] static extern IntPtr XOpenDisplay(IntPtr name);
 		[DllImport("libX11.so.6")] static extern int XQueryTree(IntPtr display, IntPtr window, out IntPtr root, out IntPtr parent, out IntPtr children, out uint count);
+		[DllImport("libX11.so.6")] static extern int XGetInputFocus(IntPtr display, out IntPtr focus, out int revert);
 		[DllImport("libGL.so.1")] static extern void glGetDoublev(uint name, double[] values);
 		[DllImport("libGL.so.1")] static extern void glReadPixels(int x, int y, int width, int height, uint format, uint type, byte[] pixels);
 		[DllImport("libGLU.so.1")] static extern int gluProject(double x, double y, double z, double[] model, double[] projection, int[] viewport, out double wx, out double wy, out double wz);
