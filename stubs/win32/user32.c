@@ -6,6 +6,7 @@
 #include <X11/Xlib.h>
 #include <X11/Xutil.h>
 #include <X11/Xatom.h>
+#include <X11/extensions/Xcomposite.h>
 
 #define WS_POPUP 0x80000000u
 #define WS_VISIBLE 0x10000000u
@@ -33,8 +34,11 @@ static int onError(Display *d, XErrorEvent *e)
 static Display *begin(void)
 {
 	pthread_mutex_lock(&lock);
-	if (!display && (display = XOpenDisplay(NULL)))
+	if (!display && (display = XOpenDisplay(NULL))) {
 		otherHandler = XSetErrorHandler(onError);
+		/* windows keep their pictures off screen, so that a covered one can still be captured */
+		XCompositeRedirectSubwindows(display, DefaultRootWindow(display), CompositeRedirectAutomatic);
+	}
 	return display;
 }
 
