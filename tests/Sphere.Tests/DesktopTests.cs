@@ -70,7 +70,6 @@ namespace Sphere.Tests
 		public void OpenWindowsBecomePanelsButNotBorderlessOrHiddenOnes()
 		{
 			Form shown = Desktop.Show(FormBorderStyle.Sizable), borderless = Desktop.Show(FormBorderStyle.None), hidden = Desktop.Show(FormBorderStyle.Sizable, false);
-			Bitmap picture = null;
 			Desktop d = new Desktop();
 			try
 			{
@@ -78,9 +77,8 @@ namespace Sphere.Tests
 				Assert.NotNull(panel);
 				Assert.Null(d.Window(borderless));
 				Assert.Null(d.Window(hidden));
-				picture = d.view.sys.getWindow(Desktop.TopLevel(shown));
-				Assert.Equal(new Size(1024, 1024), picture.Size);
 				Assert.Equal(Element.CONST_STAT_NORMAL, panel.status);
+				Assert.Equal(new[] { 1024, 1024 }, d.TextureSize(panel.id));
 			}
 			finally
 			{

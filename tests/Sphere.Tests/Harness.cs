@@ -67,6 +67,16 @@ namespace Sphere.Tests
 			return new System.Drawing.Point((int)x, viewport[3] - (int)y);
 		}
 
+		/// <summary>Width and height of the texture that glDraw uploaded for an element.</summary>
+		public int[] TextureSize(int id)
+		{
+			int width, height;
+			OpenGL.glBindTexture(OpenGL.GL_TEXTURE_2D, (uint)id);
+			glGetTexLevelParameteriv(OpenGL.GL_TEXTURE_2D, 0, 0x1000, out width);
+			glGetTexLevelParameteriv(OpenGL.GL_TEXTURE_2D, 0, 0x1001, out height);
+			return new[] { width, height };
+		}
+
 		/// <summary>Mean red and blue of the drawn frame's lower left 100x100 pixels.</summary>
 		public int[] MeanRedBlue()
 		{
@@ -155,6 +165,7 @@ namespace Sphere.Tests
 		[DllImport("libX11.so.6")] static extern int XQueryTree(IntPtr display, IntPtr window, out IntPtr root, out IntPtr parent, out IntPtr children, out uint count);
 		[DllImport("libX11.so.6")] static extern int XGetInputFocus(IntPtr display, out IntPtr focus, out int revert);
 		[DllImport("libGL.so.1")] static extern void glGetDoublev(uint name, double[] values);
+		[DllImport("libGL.so.1")] static extern void glGetTexLevelParameteriv(uint target, int level, uint name, out int value);
 		[DllImport("libGL.so.1")] static extern void glReadPixels(int x, int y, int width, int height, uint format, uint type, byte[] pixels);
 		[DllImport("libGLU.so.1")] static extern int gluProject(double x, double y, double z, double[] model, double[] projection, int[] viewport, out double wx, out double wy, out double wz);
 	}
