@@ -406,7 +406,7 @@ namespace sk.allanix.sphere
                 // same place.
                 this.selected.fixeddepth = this.selected.getDepth();
                 // The panel moves toward the viewer in steps of -0.9, with a refresh each step to
-                // animate it. CASCADE then removes it from both draw loops.
+                // animate it. CONST_STAT_HIDDEN then removes it from both draw loops.
                 while(this.selected.getDepth() > 0.05f)
                 {
                     this.selected.moveZ(-0.9f);
@@ -497,7 +497,7 @@ namespace sk.allanix.sphere
                     newel.type=Element.CONST_TYPEWIN;
                     newel.id = ptr.ToInt32();
                     // On the first pass, windows appear in the scene at depth 5. Windows found
-                    // later start as CASCADE, so they are not drawn. Their fixeddepth of 5 is
+                    // later start as CONST_STAT_HIDDEN, so they are not drawn. Their fixeddepth of 5 is
                     // where switch2d3d moves them once they are brought out.
                     if( firstTime )
                     {
