@@ -36,8 +36,8 @@ namespace CsGL.OpenGL
 		protected override void OnHandleCreated(EventArgs e)
 		{
 			base.OnHandleCreated(e);
-			// Mono's own X connection, so that GL draws after the window's last resize has reached
-			// the server.
+			// Mono's own X connection: GL's requests then come in order after Mono's own, such as
+			// the window's resizes.
 			display = (IntPtr)Type.GetType("System.Windows.Forms.XplatUIX11, System.Windows.Forms")
 				.GetField("DisplayHandle", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
 			context = glXCreateContext(display, glXChooseVisual(display, XDefaultScreen(display), attributes), IntPtr.Zero, true);
