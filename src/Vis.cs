@@ -131,7 +131,8 @@ namespace sk.allanix.sphere
             System.Console.WriteLine("OK...");
             System.Console.WriteLine("Initializing environment...");
 
-            // env must exist before the thread starts, because MouseThread reads it at once.
+            // env must exist before the thread starts, because the sync that MouseThread hands on
+            // reads it at once.
             this.env = new Space();
             this.getIcons();
             this.syncWithOS(true);
@@ -176,9 +177,9 @@ namespace sk.allanix.sphere
                 {
                     if ( e.status == Element.CONST_STAT_UPDATED )
                     {
-                        // Texture uploads happen only here, on the thread that draws. syncWithOS
-                        // runs on the background thread, so it only stores the image and raises
-                        // visChange. The bitmap is disposed once it has been copied into GL.
+                        // Texture uploads happen only here, while the scene is drawn. syncWithOS
+                        // only stores the image and raises visChange. The bitmap is disposed once
+                        // it has been copied into GL.
                         Vis.setTexture(e.image, e.id);
                         e.status = 0;
                         e.image.Dispose();
@@ -656,10 +657,15 @@ namespace sk.allanix.sphere
             // cleared. Shutdown can lag by up to 200 ms.
             while(this.threadOn)
             {
-                this.syncWithOS(false);
+                // The sync runs on the UI thread, which owns the control and draws from the same
+                // element lists.
+                this.BeginInvoke((MethodInvoker)delegate
+                {
+                    this.syncWithOS(false);
 
-                if(this.visChange)
-                    this.Refresh();
+                    if(this.visChange)
+                        this.Refresh();
+                });
                 System.Threading.Thread.Sleep(200);
             }
         }

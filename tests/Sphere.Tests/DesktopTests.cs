@@ -1,10 +1,12 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using sk.allanix.sphere;
 using sk.allanix.sphere.environment;
@@ -92,9 +94,12 @@ namespace Sphere.Tests
 		{
 			using (Desktop d = new Desktop())
 			{
+				Watched elements = new Watched(d.view.env.elements);
+				d.view.env.elements = elements;
 				Form later = Desktop.Show(FormBorderStyle.Sizable);
 				Element panel = null;
 				Assert.True(Desktop.Until(() => (panel = d.Window(later)) != null));
+				Assert.All(elements.threads.Cast<Thread>(), t => Assert.Same(Thread.CurrentThread, t));
 				Assert.Equal(Element.CONST_STAT_HIDDEN, panel.status);
 				Assert.Contains(panel, d.view.visibleWindows.Cast<Element>());
 				later.Dispose();
@@ -117,6 +122,21 @@ namespace Sphere.Tests
 				Assert.Equal(300 + index, pictures[0].id);
 				Assert.Equal(new Size(1024, 1024), pictures[0].image.Size);
 			}
+		}
+
+		/// <summary>An element list that notes the threads that add to it.</summary>
+		class Watched : ArrayList
+		{
+			public readonly ArrayList threads = new ArrayList();
+			public Watched(ICollection items) : base(items) { }
+			public override int Add(object value) { threads.Add(Thread.CurrentThread); return base.Add(value); }
+		}
+
+		static long WorkingSet()
+		{
+			GC.Collect();
+			GC.WaitForPendingFinalizers();
+			return Process.GetCurrentProcess().WorkingSet64;
 		}
 
 		[Fact]

@@ -126,8 +126,7 @@ namespace Sphere.Tests
 			Stopwatch watch = Stopwatch.StartNew();
 			while (watch.ElapsedMilliseconds < 5000)
 			{
-				try { if (condition()) return true; }
-				catch (InvalidOperationException) { } // the sync thread changed the list meanwhile
+				if (condition()) return true;
 				Pump(50);
 			}
 			return false;
