@@ -363,12 +363,14 @@ namespace sk.allanix.sphere
         }
         private void Vis_MouseMove(object sender, System.Windows.Forms.MouseEventArgs e) 
         {           
-            if(e.Button.Equals(System.Windows.Forms.MouseButtons.Middle))
+            // Mono answers each warp with a MouseMove at the reference point, even when the cursor
+            // is already there; that move has nothing to turn and is not warped again.
+            if(e.Button.Equals(System.Windows.Forms.MouseButtons.Middle) && (e.X != this.oldX || e.Y != this.oldY))
             {
                 // Twenty pixels of drag equal one unit. The cursor is warped back, so oldX and
                 // oldY stay as the fixed reference.
                 this.env.viewport.move((this.oldX-e.X)/20.0f, (this.oldY-e.Y)/20.0f);
-                System.Windows.Forms.Cursor.Position = new System.Drawing.Point(this.oldX, this.oldY);
+                System.Windows.Forms.Cursor.Position = this.PointToScreen(new System.Drawing.Point(this.oldX, this.oldY));
                 this.Refresh();
             }
 

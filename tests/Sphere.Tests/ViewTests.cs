@@ -22,9 +22,16 @@ namespace Sphere.Tests
 		{
 			using (Desktop d = new Desktop())
 			{
+				d.form.Location = new DrawingPoint(100, 50);
+				Desktop.Pump(200);
 				d.view.Down(MouseButtons.Middle, new DrawingPoint(400, 300));
 				d.view.Drag(MouseButtons.Middle, 440, 320);
 				Assert.Equal(new[] { -2f, -1f }, new[] { d.view.env.viewport.getAngle1(), d.view.env.viewport.getAngle2() });
+				Assert.Equal(d.view.PointToScreen(new DrawingPoint(400, 300)), Cursor.Position);
+				// Mono answers the warp with a move at the reference point: no warp again
+				Cursor.Position = new DrawingPoint(5, 5);
+				d.view.Drag(MouseButtons.Middle, 400, 300);
+				Assert.Equal(new DrawingPoint(5, 5), Cursor.Position);
 				d.view.Wheel(120);
 				Assert.Equal(0.65f, d.view.env.viewport.getDepth(), 5);
 			}
