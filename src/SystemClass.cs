@@ -94,7 +94,7 @@ namespace sk.allanix.sphere
 		[DllImport("user32.dll", CharSet = CharSet.Auto)]
 		public static extern int SendMessage(IntPtr hWnd, int wMsg, IntPtr wParam, IntPtr lParam);
 
-		[DllImport("Shell32.dll")]
+		[DllImport("Shell32.dll", CharSet = CharSet.Auto)]
 		private static extern int SHGetFileInfo(string pszPath, uint dwFileAttributes, out SHFILEINFO psfi, uint cbfileInfo, SHGFI uFlags);
 
 
@@ -109,8 +109,8 @@ namespace sk.allanix.sphere
 			public IntPtr hIcon;
 			public int iIcon;
 			public uint dwAttributes;
-			[MarshalAs(UnmanagedType.LPStr)] public string szDisplayName; 
-			[MarshalAs(UnmanagedType.LPStr)] public string szTypeName;
+			[MarshalAs(UnmanagedType.ByValTStr, SizeConst = 260)] public string szDisplayName; 
+			[MarshalAs(UnmanagedType.ByValTStr, SizeConst = 80)] public string szTypeName;
 			}
 
 
