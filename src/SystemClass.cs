@@ -58,6 +58,12 @@ namespace sk.allanix.sphere
 				IntPtr hdcSrc, int xSrc, int ySrc, uint ulRop);
 
 
+		[DllImport("gdi32.dll")]
+		private static extern bool DeleteObject(IntPtr hObject);
+
+		[DllImport("user32.dll")]
+		private static extern bool DestroyIcon(IntPtr hIcon);
+
 		[DllImport("user32.dll")]
 		public static extern bool PrintWindow(IntPtr window, IntPtr hDest, int flag);
 
@@ -137,12 +143,12 @@ namespace sk.allanix.sphere
 		/// </summary>
 		public static String getWallPaper()
 			{
-			 RegistryKey key = Registry.CurrentUser.OpenSubKey("Control Panel\\Desktop");
+			 using(RegistryKey key = Registry.CurrentUser.OpenSubKey("Control Panel\\Desktop"))
 			 return (string)key.GetValue("Wallpaper");
 			}
 		public static string getDektopPath()
 			{
-			 RegistryKey key = Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Explorer\\Shell Folders");
+			 using(RegistryKey key = Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Explorer\\Shell Folders"))
 			 return (string)key.GetValue("Desktop");
 			}	
 		/// <summary>
@@ -169,6 +175,7 @@ namespace sk.allanix.sphere
 			
 			Icon icon = Icon.FromHandle(info.hIcon);
 			Image img= icon.ToBitmap();
+			DestroyIcon(info.hIcon);
 			img.RotateFlip(RotateFlipType.RotateNoneFlipY);
 			
 			return (Bitmap)img;
@@ -271,6 +278,8 @@ namespace sk.allanix.sphere
 				PrintWindow(handle,hdc2,0);
 				// The HDC has to be released before pc is drawn from again in ResizeImage.
 				g2.ReleaseHdc(hdc2);
+				g2.Dispose();
+				g1.Dispose();
 				// ResizeImage disposes its source, so pc must not be used after this call.
 				Image img=ResizeImage(pc,1024,1024);
 				img.RotateFlip(RotateFlipType.RotateNoneFlipY);
@@ -298,6 +307,8 @@ namespace sk.allanix.sphere
 			BitBlt(hdc2, 0, 0, newpc.Width, newpc.Height, hdc3, 0 ,0, (uint)(0x00CC0020));
 			newg.ReleaseHdc(hdc2);
 			newg.Dispose();
+			g1.ReleaseHdc(hdc3);
+			g1.Dispose();
 			Image img=ResizeImage(newpc,1024,1024);
 			return (Bitmap)img;
 			}
@@ -309,7 +320,10 @@ namespace sk.allanix.sphere
 	public static Image ResizeImage(Image img,int width, int height)
 		{
   		Bitmap newpc=new Bitmap( width,height);
-		Image img2= Image.FromHbitmap(newpc.GetHbitmap());
+		IntPtr hbitmap=newpc.GetHbitmap();
+		Image img2= Image.FromHbitmap(hbitmap);
+		DeleteObject(hbitmap);
+		newpc.Dispose();
     	Graphics newg=Graphics.FromImage(img2);
     	newg.DrawImage(img,0,0, width,height);
 		newg.Dispose();

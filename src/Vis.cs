@@ -119,8 +119,11 @@ namespace sk.allanix.sphere
                 string wallpaperPath = SystemClass.getWallPaper();
 
                 Bitmap bg = new Bitmap(wallpaperPath);
-                bg = new Bitmap(SystemClass.ResizeImage(bg, CONST_BG_TEXTURESIZE, CONST_BG_TEXTURESIZE));
+                Image resized = SystemClass.ResizeImage(bg, CONST_BG_TEXTURESIZE, CONST_BG_TEXTURESIZE);
+                bg = new Bitmap(resized);
+                resized.Dispose();
                 setTexture(bg, 10);
+                bg.Dispose();
                 this.wallpaperOn = true;
             }
             catch
@@ -261,6 +264,7 @@ namespace sk.allanix.sphere
                 OpenGL.glTexGeni(OpenGL.GL_S, OpenGL.GL_TEXTURE_GEN_MODE, OpenGL.GL_SPHERE_MAP); 
                 OpenGL.glTexGeni(OpenGL.GL_T, OpenGL.GL_TEXTURE_GEN_MODE, OpenGL.GL_SPHERE_MAP);                
                 GLU.gluSphere(foo, 50, 20, 10);
+                GLU.gluDeleteQuadric(foo);
             }
             else
                 GLUT.glutWireSphere(50, 50, 30);
@@ -472,7 +476,9 @@ namespace sk.allanix.sphere
                 {
                     e.name = f[i].Name;
                     Bitmap image = new Bitmap(e.info);
-                    image = new Bitmap(SystemClass.ResizeImage(image, CONST_TEXTURESIZE, CONST_TEXTURESIZE));
+                    Image resized = SystemClass.ResizeImage(image, CONST_TEXTURESIZE, CONST_TEXTURESIZE);
+                    image = new Bitmap(resized);
+                    resized.Dispose();
                     // Bitmap rows start at the top, while GL texture rows start at the bottom.
                     image.RotateFlip(RotateFlipType.RotateNoneFlipY);
                     e.image = image;

@@ -92,7 +92,7 @@ namespace CsGL.OpenGL
 		[DllImport(Lib)] public static extern void gluQuadricTexture(GLUquadric quad, int texture);
 		[DllImport(Lib)] public static extern void gluSphere(GLUquadric quad, double radius, int slices, int stacks);
 		[DllImport(Lib)] internal static extern void gluQuadricDrawStyle(GLUquadric quad, uint draw);
-		[DllImport(Lib)] internal static extern void gluDeleteQuadric(GLUquadric quad);
+		[DllImport(Lib)] public static extern void gluDeleteQuadric(GLUquadric quad);
 	}
 
 	public class GLUT

@@ -140,6 +140,12 @@ int IsWindowVisible(void *hwnd)
 	return (GetWindowLong(hwnd, -16) & WS_VISIBLE) != 0;
 }
 
+/* An HICON from the shell stand-in is a GDI+ image. */
+int DestroyIcon(void *icon)
+{
+	return GdipDisposeImage(icon) == 0;
+}
+
 int SetForegroundWindow(void *hwnd)
 {
 	Display *d = begin();

@@ -153,6 +153,9 @@ namespace Sphere.Tests
 			Assert.Equal(Color.Red.ToArgb(), result.GetPixel(500, 1000).ToArgb());
 			Assert.Equal(Color.Blue.ToArgb(), result.GetPixel(530, 10).ToArgb());
 			Assert.Throws<ArgumentException>(() => source.Width);
+			long before = WorkingSet();
+			for (int i = 0; i < 30; i++) SystemClass.ResizeImage(new Bitmap(8, 8), 1024, 1024).Dispose();
+			Assert.InRange(WorkingSet() - before, long.MinValue, 40L << 20);
 		}
 
 		[Fact]
