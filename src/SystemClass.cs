@@ -146,7 +146,7 @@ namespace sk.allanix.sphere
 			 using(RegistryKey key = Registry.CurrentUser.OpenSubKey("Control Panel\\Desktop"))
 			 return (string)key.GetValue("Wallpaper");
 			}
-		public static string getDektopPath()
+		public static string getDesktopPath()
 			{
 			 using(RegistryKey key = Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Explorer\\Shell Folders"))
 			 return (string)key.GetValue("Desktop");
@@ -220,7 +220,7 @@ namespace sk.allanix.sphere
 		}	
 	public System.IO.FileInfo[] getDesktopIcons()
 			{
-			System.IO.DirectoryInfo ddd=new System.IO.DirectoryInfo(getDektopPath());
+			System.IO.DirectoryInfo ddd=new System.IO.DirectoryInfo(getDesktopPath());
 			System.IO.FileInfo[] fff=ddd.GetFiles();
 			return fff;
 			}
