@@ -134,7 +134,7 @@ namespace sk.allanix.sphere
             System.Console.WriteLine("OK...");
             System.Console.WriteLine("Initializing environment...");
 
-            // env must exist before the thread starts, because the sync that MouseThread hands on
+            // env must exist before the thread starts, because the sync that SyncThread hands on
             // reads it at once.
             this.env = new Space();
             this.getIcons();
@@ -145,7 +145,7 @@ namespace sk.allanix.sphere
             System.Console.WriteLine("OK...");
             System.Console.WriteLine("Running threads...");
 
-            System.Threading.Thread t1 = new System.Threading.Thread(new System.Threading.ThreadStart(this.MouseThread));
+            System.Threading.Thread t1 = new System.Threading.Thread(new System.Threading.ThreadStart(this.SyncThread));
             t1.Start();
             System.Console.WriteLine("OK...");
             System.Console.WriteLine("");
@@ -659,7 +659,7 @@ namespace sk.allanix.sphere
             this.threadOn = false;
         }
 
-        private void MouseThread()
+        private void SyncThread()
         {
             // The thread is not a background thread, so the process stays alive until threadOn is
             // cleared. Shutdown can lag by up to 200 ms.
