@@ -258,13 +258,13 @@ namespace sk.allanix.sphere
             if (wallpaperOn)
             {
                 OpenGL.glBindTexture(OpenGL.GL_TEXTURE_2D, (uint)10);
-                GLUquadric foo = GLU.gluNewQuadric();
-                GLU.gluQuadricNormals(foo, OpenGL.GL_SMOOTH);  
-                GLU.gluQuadricTexture(foo, 1);
+                GLUquadric quadric = GLU.gluNewQuadric();
+                GLU.gluQuadricNormals(quadric, OpenGL.GL_SMOOTH);  
+                GLU.gluQuadricTexture(quadric, 1);
                 OpenGL.glTexGeni(OpenGL.GL_S, OpenGL.GL_TEXTURE_GEN_MODE, OpenGL.GL_SPHERE_MAP); 
                 OpenGL.glTexGeni(OpenGL.GL_T, OpenGL.GL_TEXTURE_GEN_MODE, OpenGL.GL_SPHERE_MAP);                
-                GLU.gluSphere(foo, 50, 20, 10);
-                GLU.gluDeleteQuadric(foo);
+                GLU.gluSphere(quadric, 50, 20, 10);
+                GLU.gluDeleteQuadric(quadric);
             }
             else
                 GLUT.glutWireSphere(50, 50, 30);
