@@ -184,7 +184,7 @@ namespace sk.allanix.sphere
                         // only stores the image and raises visChange. The bitmap is disposed once
                         // it has been copied into GL.
                         Vis.setTexture(e.image, e.id);
-                        e.status = 0;
+                        e.status = Element.CONST_STAT_NORMAL;
                         e.image.Dispose();
                     }
                 }
@@ -193,7 +193,7 @@ namespace sk.allanix.sphere
 
             OpenGL.glClear(OpenGL.GL_COLOR_BUFFER_BIT|OpenGL.GL_DEPTH_BUFFER_BIT); //Clear The Screen And The Depth Buffer
             // With texture 0 bound, the compass quads and wire sphere get no image.
-            OpenGL.glBindTexture(OpenGL.GL_TEXTURE_2D, (uint)0);
+            OpenGL.glBindTexture(OpenGL.GL_TEXTURE_2D, 0);
 
             // ************
             // Draw compass
@@ -257,7 +257,7 @@ namespace sk.allanix.sphere
             
             if (wallpaperOn)
             {
-                OpenGL.glBindTexture(OpenGL.GL_TEXTURE_2D, (uint)10);
+                OpenGL.glBindTexture(OpenGL.GL_TEXTURE_2D, 10);
                 GLUquadric quadric = GLU.gluNewQuadric();
                 GLU.gluQuadricNormals(quadric, OpenGL.GL_SMOOTH);  
                 GLU.gluQuadricTexture(quadric, 1);
@@ -414,7 +414,7 @@ namespace sk.allanix.sphere
                 this.selected.fixeddepth = this.selected.getDepth();
                 // The panel moves toward the viewer in steps of -0.9, with a refresh each step to
                 // animate it. CONST_STAT_HIDDEN then removes it from both draw loops.
-                while(this.selected.getDepth() > 0.05f)
+                while(this.selected.getDepth() > Element.CONST_MINDEPTH)
                 {
                     this.selected.moveZ(-0.9f);
                     this.Refresh();
