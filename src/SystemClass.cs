@@ -174,11 +174,11 @@ namespace sk.allanix.sphere
 			SHGetFileInfo(strPath, 256, out info, (uint)cbFileInfo,flags);
 			
 			Icon icon = Icon.FromHandle(info.hIcon);
-			Image img= icon.ToBitmap();
+			Bitmap img= icon.ToBitmap();
 			DestroyIcon(info.hIcon);
 			img.RotateFlip(RotateFlipType.RotateNoneFlipY);
 			
-			return (Bitmap)img;
+			return img;
 			}
 	public void showTaskBar()
 		{
@@ -202,14 +202,9 @@ namespace sk.allanix.sphere
    	public bool EnumWindowCallBack( int hwnd, int lParam ) 
 		{ 
 		  IntPtr h= (IntPtr)hwnd;
-		  StringBuilder buffer = new StringBuilder( 1024 ); 
-		  StringBuilder buffer2 = new StringBuilder( 256 ); 
-		  GetClassName( hwnd, buffer2, buffer2.Capacity ); 
-		  GetWindowText( (int)h, buffer, buffer.Capacity );
-		  String report=buffer.ToString()+" "+ buffer2.ToString()+ " "+h.ToString(); 
 		  WindowStyleFlags style=WindowStyle(h);
 		  
-		  if(myHwnd!=h && IsWindowVisible(h)==1 && (((uint)style & (uint)WindowStyleFlags.WS_MINIMIZE)==0) && (((uint)style&(uint)WindowStyleFlags.WS_POPUP)==0) )
+		  if(myHwnd!=h && IsWindowVisible(h)==1 && ((style & WindowStyleFlags.WS_MINIMIZE)==0) && ((style & WindowStyleFlags.WS_POPUP)==0) )
 		  	{
 		  	 EnumTmp.Add(h);
 		  	 }
@@ -220,9 +215,8 @@ namespace sk.allanix.sphere
 		}	
 	public System.IO.FileInfo[] getDesktopIcons()
 			{
-			System.IO.DirectoryInfo ddd=new System.IO.DirectoryInfo(getDesktopPath());
-			System.IO.FileInfo[] fff=ddd.GetFiles();
-			return fff;
+			System.IO.DirectoryInfo desktop=new System.IO.DirectoryInfo(getDesktopPath());
+			return desktop.GetFiles();
 			}
 
  	/// <summary>
@@ -239,12 +233,6 @@ namespace sk.allanix.sphere
    	public bool EnumWindowCallBack2( int hwnd, int lParam ) 
 		{ 
 		  IntPtr h= (IntPtr)hwnd;
-		  StringBuilder buffer = new StringBuilder( 1024 ); 
-		  StringBuilder buffer2 = new StringBuilder( 256 ); 
-		  GetClassName( hwnd, buffer2, buffer2.Capacity ); 
-		  GetWindowText( (int)h, buffer, buffer.Capacity );
-		  String report=buffer.ToString()+" "+ buffer2.ToString()+ " "+h.ToString(); 
-		  WindowStyleFlags style=WindowStyle(h);
 		  
 		  // Runs for every top-level window, hidden ones included, since this callback checks no
 		  // style or visibility.
@@ -304,7 +292,7 @@ namespace sk.allanix.sphere
 			Graphics newg=Graphics.FromImage(newpc);
 			IntPtr hdc3  = g1.GetHdc();
 			IntPtr hdc2  = newg.GetHdc();
-			BitBlt(hdc2, 0, 0, newpc.Width, newpc.Height, hdc3, 0 ,0, (uint)(0x00CC0020));
+			BitBlt(hdc2, 0, 0, newpc.Width, newpc.Height, hdc3, 0 ,0, 0x00CC0020);
 			newg.ReleaseHdc(hdc2);
 			newg.Dispose();
 			g1.ReleaseHdc(hdc3);
