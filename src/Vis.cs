@@ -145,8 +145,7 @@ namespace sk.allanix.sphere
             System.Console.WriteLine("OK...");
             System.Console.WriteLine("Running threads...");
 
-            System.Threading.Thread t1 = new System.Threading.Thread(new System.Threading.ThreadStart(this.SyncThread));
-            t1.Start();
+            new System.Threading.Thread(new System.Threading.ThreadStart(this.SyncThread)).Start();
             System.Console.WriteLine("OK...");
             System.Console.WriteLine("");
 
