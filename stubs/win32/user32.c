@@ -81,33 +81,6 @@ int EnumWindows(EnumCallBack callback, int lParam)
 	return 1;
 }
 
-void GetWindowText(int h, char *s, int max)
-{
-	Display *d = begin();
-	char *name = NULL;
-	s[0] = 0;
-	if (d && XFetchName(d, h, &name) && name) {
-		strncpy(s, name, max - 1);
-		s[max - 1] = 0;
-		XFree(name);
-	}
-	end();
-}
-
-void GetClassName(int h, char *s, int max)
-{
-	Display *d = begin();
-	XClassHint hint = { NULL, NULL };
-	s[0] = 0;
-	if (d && XGetClassHint(d, h, &hint)) {
-		strncpy(s, hint.res_class ? hint.res_class : "", max - 1);
-		s[max - 1] = 0;
-	}
-	if (hint.res_name) XFree(hint.res_name);
-	if (hint.res_class) XFree(hint.res_class);
-	end();
-}
-
 /* Mono marks a borderless form by turning the decorations off in _MOTIF_WM_HINTS. */
 static int undecorated(Display *d, Window h)
 {
